@@ -1,0 +1,117 @@
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
+using Microsoft.Extensions.Logging;
+using NLog.Extensions.Logging;
+using MELVOLIX.Libraries.Http;
+using MELVOLIX.Libraries.Logging;
+using System.IO.Abstractions;
+using CommunityToolkit.WinUI.Notifications;
+using ClarifyPCIFor8x8;
+using ClarifyPCIFor8x8.Settings;
+using ClarifyPCIFor8x8.Pausing;
+
+namespace ClarifyPCIFor8x8;
+
+static class Program
+{
+    private static ILogger? logger;
+    /// <summary>
+    /// This is static so the toast and exit handlers can reach the form. It stays null until the
+    /// form is resolved from the container.
+    /// </summary>
+    private static ClarifyPCIClientSettingsForm form1;
+
+    /// <summary>
+    ///  The main entry point for the application.
+    /// </summary>
+    [STAThread]
+    static async Task Main()
+    {
+        // The logging setup is given the folder holding the executing assembly, not the working
+        // directory.
+        string executableLocation = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
+
+        await LogExtensions.Initialize("ClarifyPCIFor8x8", "", null, executableLocation);
+        //So annoyingly to test toast notifications you need to have a unpublished build sitting around (as of writing)
+        //so you can only test this in a clean build, sorry 
+        ToastNotificationManagerCompat.OnActivated += toastArgs =>
+        {
+            // Toast activation can arrive off the UI thread, so the form is reached through
+            // Invoke. A toast clicked before the form exists does nothing.
+            form1?.Invoke(new Action(() =>
+            {
+                form1?.ShowWindow();
+            }));
+        };
+
+        // This is registered before Run, so shutting down always goes through the form's
+        // StopAnyExistingActions.
+        Application.ApplicationExit += new EventHandler(Application_ApplicationExit);
+        // To customize application configuration such as set high DPI settings or default font,
+        // see https://aka.ms/applicationconfiguration.
+        ApplicationConfiguration.Initialize();
+
+        //Set up our Dependency Injection
+        IHost host = new HostBuilder()
+            .ConfigureServices((hostContext, services) =>
+                {
+                    //We're run in this pattern so these are Scoped instances instead of singleton
+                    services.AddScoped<ClarifyPCIClientSettingsForm>();
+                    services.AddScoped<IFileSystem, FileSystem>();
+                    services.AddSingleton<SettingsReaderAndWriter>();
+                    // The pauser is a single instance wrapped in the exception decorator, so
+                    // callers get FailedChange rather than an exception. Both objects log under
+                    // the ICallPauser category.
+                    services.AddSingleton<ICallPauser>(serviceCollection => {
+                        var callPauser = new CallPauser(serviceCollection.GetRequiredService<ILogger<ICallPauser>>(), serviceCollection.GetRequiredService<IHttpProvider>());
+                        return new CallPauserExceptionDecorator(callPauser, serviceCollection.GetRequiredService<ILogger<ICallPauser>>());
+                    });
+                    services.AddScoped<IHttpProvider, HttpClientProvider>();
+                    services.AddScoped<HttpClient>();
+
+
+                    services.AddLogging(option =>
+                    {
+                        option.SetMinimumLevel(LogLevel.Information);
+                        //And we've added the NLog logging framework to enable us to log into the file a bit better
+                        //we only have one config file & so assume were just picking what we want to log by default into it
+                        option.AddNLog("nlog.config");
+                    });
+                })
+            .Build();
+
+        // This one scope lasts for the whole of Application.Run, so each scoped service has one
+        // instance per run.
+        using (var serviceScope = host.Services.CreateScope())
+        {
+            var services = serviceScope.ServiceProvider;
+            logger = services.GetRequiredService<ILogger<ClarifyPCIClientSettingsForm>>();
+
+            form1 = services.GetRequiredService<ClarifyPCIClientSettingsForm>();
+            // Awaited before Run, so the form is initialised before the message loop starts.
+            await form1.Initialise();
+            Application.Run(form1);
+        }
+
+        
+    }
+
+    private static void Application_ApplicationExit(object sender, EventArgs e)
+    {
+        logger?.LogInformation("Shutting down");
+        // Blocks because ApplicationExit handlers cannot be awaited, and the process could end
+        // before the async work finished.
+        form1?.StopAnyExistingActions().GetAwaiter().GetResult();
+    }
+
+}
+
+static class ApplicationConfiguration
+{
+    public static void Initialize()
+    {
+        Application.EnableVisualStyles();
+        Application.SetCompatibleTextRenderingDefault(false);
+        Application.SetHighDpiMode(HighDpiMode.SystemAware);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Utility.Cloud
+{
+    public interface ICloudUtility
+    {
+        bool IsCloudEnv();
+    }
+}

@@ -1,0 +1,7 @@
+namespace Utility.Collections.BlockingCollection
+{
+    public interface IBlockingCollectionCreator<T>
+    {
+        IBlockingCollectionWrapper<T> Create();
+    }
+}

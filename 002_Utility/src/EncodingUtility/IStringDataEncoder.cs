@@ -1,0 +1,8 @@
+namespace Utility.EncodingUtility
+{
+    public interface IStringDataEncoder
+    {
+        object HtmlEncodeModel(object model);
+        string DecodeQueryParamString(string value);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Utility.EncodingUtility
+{
+    public interface IStringHtmlEncoder
+    {
+        object EncodeModel(object model);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Utility.Environment
+{
+    public interface IEnvironment
+    {
+        string GetEnvironmentVariable(string variableName);
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Utility
+{
+    public interface IGuidCreator
+    {
+        Guid NewGuid();
+    }
+}

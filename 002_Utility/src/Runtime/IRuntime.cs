@@ -1,0 +1,9 @@
+using System.Runtime.InteropServices;
+
+namespace Utility.Runtime
+{
+    public interface IRuntime
+    {
+        bool IsOSPlatform(OSPlatform osPlatform);
+    }
+}

@@ -1,0 +1,9 @@
+using System.Threading;
+
+namespace Utility.Threading
+{
+    public interface IThreadCreator
+    {
+        IWrappedThread CreateThread(ThreadStart threadStart, string threadName);
+    }
+}

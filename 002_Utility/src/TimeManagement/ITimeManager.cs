@@ -1,0 +1,7 @@
+namespace Utility.TimeManagement
+{
+    public interface ITimeManager
+    {
+        double GetCurrentMilliseconds();
+    }
+}

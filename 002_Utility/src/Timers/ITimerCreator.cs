@@ -1,0 +1,7 @@
+namespace Utility.Timers
+{
+    public interface ITimerCreator
+    {
+        ITimerWrapper NewTimer(double interval);
+    }
+}
