@@ -68,6 +68,7 @@ static class Program
                     });
                     services.AddScoped<IHttpProvider, HttpClientProvider>();
                     services.AddScoped<HttpClient>();
+                    services.AddScoped<Utility.IUrlRetriever, Utility.UrlRetriever>();
 
 
                     services.AddLogging(option =>
@@ -112,6 +113,8 @@ static class ApplicationConfiguration
     {
         Application.EnableVisualStyles();
         Application.SetCompatibleTextRenderingDefault(false);
+#if NET
         Application.SetHighDpiMode(HighDpiMode.SystemAware);
+#endif
     }
 }
