@@ -15,14 +15,7 @@ stubs=$(cd "$(dirname "$0")" && pwd)
 run="$stubs/.run"
 mkdir -p "$run"
 
-missing=()
-for package in openssl curl ca-certificates ca-certificates-mono; do
-  dpkg -s "$package" >/dev/null 2>&1 || missing+=("$package")
-done
-if [ ${#missing[@]} -gt 0 ]; then
-  apt-get update -qq
-  DEBIAN_FRONTEND=noninteractive apt-get install -y -qq "${missing[@]}" >/dev/null
-fi
+"$stubs/install-missing.sh" openssl curl ca-certificates ca-certificates-mono
 
 if [ ! -f "$run/server.pem" ]; then
   openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj "/CN=ClarifyPCIFor8x8 test CA" \
