@@ -47,9 +47,8 @@ PY
 )
     stubs/start-recording-control-api.sh "$platform" "$tenant" "$token" "$email"
     dotnet build 001_ClarifyPCIFor8x8 -nologo -v q
-    cd 001_ClarifyPCIFor8x8/bin/Debug/net48
-    echo "Starting ClarifyPCIFor8x8 on display $DISPLAY; its logs are in $PWD/logs"
-    mono ClarifyPCIFor8x8.exe
+    echo "Starting ClarifyPCIFor8x8 on display $DISPLAY; its logs are in 001_ClarifyPCIFor8x8/bin/Debug/net48/logs"
+    (cd 001_ClarifyPCIFor8x8/bin/Debug/net48 && mono ClarifyPCIFor8x8.exe)
     ;;
   *)
     echo "usage: $0 test|start" >&2

@@ -14,14 +14,12 @@ namespace MELVOLIX.Libraries.Logging
 
         /// <summary>
         /// Configures log4net from log4net.config in configFolder, logging to a file named after the
-        /// application (and the environment, when one is given) in logFolder, or in a logs folder
-        /// beside the config when logFolder is null.
+        /// application in logFolder, or in a logs folder beside the config when logFolder is null.
         /// </summary>
         public static Task Initialize(string applicationName, string environmentName, string logFolder, string configFolder)
         {
             logFolder = logFolder ?? Path.Combine(configFolder, "logs");
-            string fileName = string.IsNullOrEmpty(environmentName) ? applicationName : $"{applicationName}.{environmentName}";
-            GlobalContext.Properties[LogFileProperty] = Path.Combine(logFolder, fileName + ".log");
+            GlobalContext.Properties[LogFileProperty] = Path.Combine(logFolder, applicationName + ".log");
 
             var repository = LogManager.GetRepository(typeof(LogExtensions).Assembly);
             XmlConfigurator.Configure(repository, new FileInfo(Path.Combine(configFolder, "log4net.config")));
