@@ -17,18 +17,22 @@ mkdir -p "$run"
 
 "$stubs/install-missing.sh" openssl curl ca-certificates ca-certificates-mono
 
-if [ ! -f "$run/server.pem" ]; then
-  openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj "/CN=ClarifyPCIFor8x8 test CA" \
-    -keyout "$run/ca.key" -out "$run/ca.pem" 2>/dev/null
+# The CA is made once a machine, and named uniquely, so that Mono's store, which keeps a CA it has
+# seen by its name, takes each new one.
+certs=/var/lib/clarifypcifor8x8-stand-in
+mkdir -p "$certs"
+if [ ! -f "$certs/server.pem" ]; then
+  openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj "/CN=ClarifyPCIFor8x8 test CA $(date +%s)" \
+    -keyout "$certs/ca.key" -out "$certs/ca.pem" 2>/dev/null
   openssl req -new -newkey rsa:2048 -nodes -subj "/CN=*.8x8.com" \
-    -keyout "$run/server.key" -out "$run/server.csr" 2>/dev/null
-  printf 'subjectAltName=DNS:*.8x8.com\nbasicConstraints=CA:FALSE\nextendedKeyUsage=serverAuth\n' > "$run/server.ext"
-  openssl x509 -req -days 825 -in "$run/server.csr" -CA "$run/ca.pem" -CAkey "$run/ca.key" -CAcreateserial \
-    -extfile "$run/server.ext" -out "$run/server.pem" 2>/dev/null
+    -keyout "$certs/server.key" -out "$certs/server.csr" 2>/dev/null
+  printf 'subjectAltName=DNS:*.8x8.com\nbasicConstraints=CA:FALSE\nextendedKeyUsage=serverAuth\n' > "$certs/server.ext"
+  openssl x509 -req -days 825 -in "$certs/server.csr" -CA "$certs/ca.pem" -CAkey "$certs/ca.key" -CAcreateserial \
+    -extfile "$certs/server.ext" -out "$certs/server.pem" 2>/dev/null
 fi
 trusted=/usr/local/share/ca-certificates/clarifypcifor8x8-test-ca.crt
-if ! cmp -s "$run/ca.pem" "$trusted"; then
-  cp "$run/ca.pem" "$trusted"
+if ! cmp -s "$certs/ca.pem" "$trusted"; then
+  cp "$certs/ca.pem" "$trusted"
   update-ca-certificates >/dev/null 2>&1
 fi
 grep -q "[[:space:]]$platform\.8x8\.com\$" /etc/hosts || echo "127.0.0.1 $platform.8x8.com" >> /etc/hosts
@@ -38,7 +42,7 @@ if [ -f "$run/recording-control-api.pid" ]; then
   sleep 1
 fi
 dotnet build "$stubs/RecordingControlApi" -o "$run/bin" -nologo -v q >/dev/null
-nohup dotnet "$run/bin/RecordingControlApi.dll" "$1" "$2" "$3" "$run/server.pem" "$run/server.key" "${@:4}" \
+nohup dotnet "$run/bin/RecordingControlApi.dll" "$1" "$2" "$3" "$certs/server.pem" "$certs/server.key" "${@:4}" \
   >> "$run/recording-control-api.log" 2>&1 &
 echo $! > "$run/recording-control-api.pid"
 
