@@ -32,7 +32,7 @@ public class ProgramTests
 
         program.OnUi(() => program.Control<TextBox>("emailAddressTextBox").Text = "agent@example.com");
         program.Click("saveButton");
-        program.WaitUntil(() => File.ReadAllText(Path.Combine(program.ConfigFolder, "userAppSettings.config")).Contains("agent@example.com"));
+        program.WaitUntil(() => RunningProgram.Read(Path.Combine(program.ConfigFolder, "userAppSettings.config")).Contains("agent@example.com"));
         program.Click("pauseButton");
 
         program.WaitUntil(() => program.Icon == "Paused");
@@ -172,15 +172,7 @@ sealed class RunningProgram : IDisposable
     /// <summary>
     /// The program's own log lines since it started.
     /// </summary>
-    public string Log
-    {
-        get
-        {
-            using var reader = new StreamReader(new FileStream(logFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite));
-            reader.BaseStream.Seek(logStart, SeekOrigin.Begin);
-            return reader.ReadToEnd();
-        }
-    }
+    public string Log => Read(logFile, logStart);
 
     /// <summary>
     /// Which of the resources' icons the tray shows, told apart by colour.
@@ -215,6 +207,16 @@ sealed class RunningProgram : IDisposable
     /// The browsers' open pages, as the browser stand-in reads them.
     /// </summary>
     public void OpenPage(string browserAndUrl) => File.WriteAllText(Path.Combine(ConfigFolder, "browserUrls.txt"), browserAndUrl);
+
+    /// <summary>
+    /// Reads a file that the program may be writing.
+    /// </summary>
+    public static string Read(string path, long from = 0)
+    {
+        using var reader = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite));
+        reader.BaseStream.Seek(from, SeekOrigin.Begin);
+        return reader.ReadToEnd();
+    }
 
     public void WaitUntil(Func<bool> condition)
     {
