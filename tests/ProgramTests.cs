@@ -32,10 +32,11 @@ public class ProgramTests
 
         program.OnUi(() => program.Control<TextBox>("emailAddressTextBox").Text = "agent@example.com");
         program.Click("saveButton");
-        program.WaitUntil(() => RunningProgram.Read(Path.Combine(program.ConfigFolder, "userAppSettings.config")).Contains("agent@example.com"));
+        program.WaitUntil(() => program.Status == "Email address agent@example.com saved");
         program.Click("pauseButton");
 
         program.WaitUntil(() => program.Icon == "Paused");
+        Assert.Contains("agent@example.com", File.ReadAllText(Path.Combine(program.ConfigFolder, "userAppSettings.config")));
     }
 
     [Fact]
