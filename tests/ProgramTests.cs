@@ -219,15 +219,7 @@ sealed class RunningProgram : IDisposable
         return reader.ReadToEnd();
     }
 
-    public void WaitUntil(Func<bool> condition)
-    {
-        var deadline = DateTime.Now.AddSeconds(15);
-        while (!condition())
-        {
-            Assert.True(DateTime.Now < deadline, "Timed out");
-            Thread.Sleep(100);
-        }
-    }
+    public void WaitUntil(Func<bool> condition) => EventQueueTests.WaitUntil(condition);
 
     public void Dispose()
     {
