@@ -49,5 +49,11 @@ app.MapPut("/api/tstats/rccontrol/{action}/{tenant}/email/{email}", (HttpRequest
     return Results.Text(answer.message, "text/plain", statusCode: answer.status);
 });
 
+app.MapFallback((HttpRequest request) =>
+{
+    Console.WriteLine($"{DateTime.Now:HH:mm:ss} {request.Method} {request.Host}{request.Path} -> 404");
+    return Results.NotFound();
+});
+
 app.Run();
 return 0;
