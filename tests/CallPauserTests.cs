@@ -71,4 +71,20 @@ public class CallPauserTests
 
         Assert.Equal(RecordingChangeResult.FailedChange, await pauser.PauseRecording());
     }
+
+    [Fact]
+    public async Task A_failed_pauses_timer_does_not_resume_a_later_pause_before_its_own_timeout()
+    {
+        await pauser.Configure(new CallPauseSettings { tenantId = "t1", platformId = "eu", applicationAuthorisationToken = "abc", emailAddress = "a@b.com", pauseTimeoutInSeconds = 2 });
+        api.Answer = () => new HttpResponseMessage(HttpStatusCode.OK) { Content = new StringContent("Recording not enabled") };
+        Assert.Equal(RecordingChangeResult.FailedChange, await pauser.PauseRecording());
+        await Task.Delay(1000);
+        api.Answer = () => new HttpResponseMessage(HttpStatusCode.OK) { Content = new StringContent("done") };
+        Assert.Equal(RecordingChangeResult.SuccessfulChange, await pauser.PauseRecording());
+
+        await Task.Delay(1500);
+        Assert.Equal(2, api.Requests.Count);
+        EventQueueTests.WaitUntil(() => api.Requests.Count == 3);
+        Assert.Equal("https://eu.8x8.com/api/tstats/rccontrol/resume/t1/email/a@b.com", api.Requests[2]);
+    }
 }

@@ -52,9 +52,11 @@ public class CallPauser : ICallPauser
             return RecordingChangeResult.NoChangeMade;
         }
 
-        // A null setting or a timeout of 0 or less compares false, so no timer is started. The
-        // timer starts before the request. If the pause then fails, the timer still fires, and the
-        // resume returns NoChangeMade.
+        // Any earlier pause's timer is stopped first, so the timer running is always the one of the
+        // last pause. A null setting or a timeout of 0 or less compares false, so no timer is
+        // started. The timer starts before the request. If the pause then fails, its timer still
+        // fires, and the resume returns NoChangeMade.
+        StopUnpauseTimer();
         if (callPauseSettings?.pauseTimeoutInSeconds > 0)
         {
             logger.LogInformation($"Pausing call (with automatic unpause in {callPauseSettings.pauseTimeoutInSeconds}s) for User {callPauseSettings.emailAddress} on Tenant {callPauseSettings.tenantId} using Platform {callPauseSettings.platformId}.");
@@ -94,15 +96,7 @@ public class CallPauser : ICallPauser
         {
             return RecordingChangeResult.NoChangeMade;
         }
-        //Stop any timer that is either running OR may have fired & failed to unpause the call
-        if (callUnpauseTimer != null)
-        {
-            // Stopping and unhooking before Dispose keeps a pending Elapsed from starting a second
-            // resume.
-            callUnpauseTimer.Stop();
-            callUnpauseTimer.Elapsed -= CallUnpauseTimer_Elapsed;
-            callUnpauseTimer.Dispose();
-        }
+        StopUnpauseTimer();
 
         logger.LogInformation($"Unpausing any paused call for User {callPauseSettings?.emailAddress} on Tenant {callPauseSettings?.tenantId} using Platform {callPauseSettings?.platformId}.");
         var result = await SendAPIRequest("resume");
@@ -115,6 +109,19 @@ public class CallPauser : ICallPauser
     }
 
 
+
+    private void StopUnpauseTimer()
+    {
+        //Stop any timer that is either running OR may have fired & failed to unpause the call
+        if (callUnpauseTimer != null)
+        {
+            // Stopping and unhooking before Dispose keeps a pending Elapsed from starting a second
+            // resume.
+            callUnpauseTimer.Stop();
+            callUnpauseTimer.Elapsed -= CallUnpauseTimer_Elapsed;
+            callUnpauseTimer.Dispose();
+        }
+    }
 
     /// <summary>
     /// Sends the API request.
