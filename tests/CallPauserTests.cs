@@ -73,6 +73,18 @@ public class CallPauserTests
     }
 
     [Fact]
+    public async Task An_exception_in_the_timeouts_resume_is_reported_as_a_failed_change()
+    {
+        await pauser.Configure(new CallPauseSettings { tenantId = "t1", platformId = "eu", applicationAuthorisationToken = "abc", emailAddress = "a@b.com", pauseTimeoutInSeconds = 1 });
+        var automaticResumes = new List<RecordingChangeResult>();
+        pauser.OnAutomaticResumeFromTimeout += (sender, result) => automaticResumes.Add(result);
+        Assert.Equal(RecordingChangeResult.SuccessfulChange, await pauser.PauseRecording());
+        api.Answer = () => throw new HttpRequestException("No answer");
+
+        EventQueueTests.WaitUntil(() => automaticResumes.Contains(RecordingChangeResult.FailedChange));
+    }
+
+    [Fact]
     public async Task A_failed_pauses_timer_does_not_resume_a_later_pause_before_its_own_timeout()
     {
         await pauser.Configure(new CallPauseSettings { tenantId = "t1", platformId = "eu", applicationAuthorisationToken = "abc", emailAddress = "a@b.com", pauseTimeoutInSeconds = 2 });

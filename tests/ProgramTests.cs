@@ -20,6 +20,7 @@ public class ProgramTests
         using var program = new RunningProgram("agent@example.com");
 
         Assert.Equal("Recording", program.Icon);
+        Assert.NotNull(typeof(ClarifyPCIClientSettingsForm).Assembly.EntryPoint.GetCustomAttribute<STAThreadAttribute>());
         Assert.Equal("agent@example.com", program.OnUi(() => program.Control<TextBox>("emailAddressTextBox").Text));
         Assert.Contains("Reading Tenant settings from " + program.ConfigFolder, program.Log);
         Assert.Contains("Urls to Pause on www.pay.example.com/checkout", File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "logs", "ClarifyPCIFor8x8.log")));
@@ -158,7 +159,7 @@ sealed class RunningProgram : IDisposable
         formField.SetValue(null, null);
         uiThreadWork.Add(() =>
         {
-            ((Task)program.GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null)).GetAwaiter().GetResult();
+            program.GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
             exited.Set();
         });
         WaitUntil(() => formField.GetValue(null) is Form form && form.Visible);

@@ -25,13 +25,13 @@ static class Program
     ///  The main entry point for the application.
     /// </summary>
     [STAThread]
-    static async Task Main()
+    static void Main()
     {
         // The logging setup is given the folder holding the executing assembly, not the working
         // directory.
         string executableLocation = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
 
-        await LogExtensions.Initialize("ClarifyPCIFor8x8", "", null, executableLocation);
+        LogExtensions.Initialize("ClarifyPCIFor8x8", "", null, executableLocation).GetAwaiter().GetResult();
         //So annoyingly to test toast notifications you need to have a unpublished build sitting around (as of writing)
         //so you can only test this in a clean build, sorry 
         ToastNotificationManagerCompat.OnActivated += toastArgs =>
@@ -89,8 +89,9 @@ static class Program
             logger = services.GetRequiredService<ILogger<ClarifyPCIClientSettingsForm>>();
 
             form1 = services.GetRequiredService<ClarifyPCIClientSettingsForm>();
-            // Awaited before Run, so the form is initialised before the message loop starts.
-            await form1.Initialise();
+            // Waited on before Run, so the form is initialised on this STA thread before the message
+            // loop starts.
+            form1.Initialise().GetAwaiter().GetResult();
             Application.Run(form1);
         }
 

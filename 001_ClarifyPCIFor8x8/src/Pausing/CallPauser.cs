@@ -80,12 +80,20 @@ public class CallPauser : ICallPauser
     /// <summary>
     /// Elapsed runs on a thread-pool thread. Subscribers to OnAutomaticResumeFromTimeout must
     /// marshal to the UI themselves. The handler returns void, so the resume is waited on
-    /// synchronously.
+    /// synchronously, and an exception from it is logged and reported as FailedChange.
     /// </summary>
     private void CallUnpauseTimer_Elapsed(object? sender, ElapsedEventArgs e)
     {
         logger.LogInformation($"Resuming recording as the Automatic unpause timer ({callPauseSettings.pauseTimeoutInSeconds}s) has fired ");
-        var result = ResumeRecording().GetAwaiter().GetResult();
+        var result = RecordingChangeResult.FailedChange;
+        try
+        {
+            result = ResumeRecording().GetAwaiter().GetResult();
+        }
+        catch (Exception ex)
+        {
+            logger.LogError(ex, "Unable to resume recording when the Automatic unpause timer fired, exception was thrown");
+        }
         OnAutomaticResumeFromTimeout?.Invoke(this, result);
     }
 
@@ -139,7 +147,7 @@ public class CallPauser : ICallPauser
 
         //We should not allow just any platform to be accessed for obvious security concerns
         string apiURL = $"https://{callPauseSettings.platformId}.8x8.com/api/tstats/rccontrol/{apiToAccess}/{callPauseSettings.tenantId}/email/{callPauseSettings.emailAddress}";
-        HttpResponseMessage response = await httpProvider.PutAsync(apiURL, null);
+        using HttpResponseMessage response = await httpProvider.PutAsync(apiURL, null);
 
         logger.LogDebug($"API request sent to {apiURL}");
 
