@@ -155,7 +155,8 @@ namespace PCIComplianceMonitoring
 			// events.
 			OnPauseActiveRecordings = null;
 			OnUnpauseActiveRecordings = null;
-			if (_state == MonitorState.Running)
+			// A monitor whose Run was never called has no thread to stop.
+			if (_state == MonitorState.Running && _thread != null)
 			{
 				_state = MonitorState.Stopping;
 				_cancellationTokenSource.Cancel();

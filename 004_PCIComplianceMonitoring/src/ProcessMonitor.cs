@@ -45,9 +45,10 @@ namespace PCIComplianceMonitoring
 		public RecordingAction GetRequiredAction(CancellationToken token)
 		{
 			var action = RecordingAction.None;
+			List<Process> processes = null;
 			try
 			{
-				var processes = _processNames.SelectMany(p => Process.GetProcessesByName(p)).ToList();
+				processes = _processNames.SelectMany(p => Process.GetProcessesByName(p)).ToList();
 				if(!_watchingTitles)
 				{
 					action = processes.Any() ? RecordingAction.Pause : RecordingAction.None;
@@ -62,6 +63,11 @@ namespace PCIComplianceMonitoring
 			catch (Exception ex)
 			{
 				Logger.Error("Exception monitoring processes", ex);
+			}
+			finally
+			{
+				// Each pass gets new Process objects, so their handles are released here.
+				processes?.ForEach(p => p.Dispose());
 			}
 
 			return action;
