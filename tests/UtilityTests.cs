@@ -22,6 +22,10 @@ public class UtilityTests
         public List<string> Notes { get; set; }
         public string ReadOnly { get; } = "<kept>";
         public int Age { get; set; }
+        public HashSet<string> Tags { get; set; }
+        public IEnumerable<string> Lines { get; set; }
+        public Contact[] Friends { get; set; }
+        public Contact Referrer { get; set; }
     }
 
     private readonly StringDataEncoder encoder = new(new StringHtmlEncoder());
@@ -57,6 +61,22 @@ public class UtilityTests
         Assert.Equal("+1 555", ((IDictionary<string, object>)anonymous["Inner"])["Phone"]);
         var anonymousList = (List<object>)htmlEncoder.EncodeModel(new[] { new { Text = "<l>" } }.ToList());
         Assert.Equal("&lt;l&gt;", ((IDictionary<string, object>)anonymousList[0])["Text"]);
+        var anonymousArray = (List<object>)htmlEncoder.EncodeModel(new[] { new { Text = "<r>" } });
+        Assert.Equal("&lt;r&gt;", ((IDictionary<string, object>)anonymousArray[0])["Text"]);
+    }
+
+    [Fact]
+    public void String_sequences_arrays_of_models_and_back_references_are_encoded_once()
+    {
+        var contact = new Contact { Name = "<c>", Tags = new HashSet<string> { "<t>" }, Lines = new[] { "<l>", "" }.Where(line => line != "") };
+        contact.Friends = new[] { new Contact { Name = "<f>", Referrer = contact } };
+
+        var encoded = (Contact)encoder.HtmlEncodeModel(contact);
+
+        Assert.Equal("&lt;c&gt;", encoded.Name);
+        Assert.Equal(new[] { "&lt;t&gt;" }, encoded.Tags);
+        Assert.Equal(new[] { "&lt;l&gt;" }, encoded.Lines);
+        Assert.Equal("&lt;f&gt;", encoded.Friends[0].Name);
     }
 
     [Fact]

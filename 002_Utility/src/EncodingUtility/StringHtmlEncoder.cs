@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Dynamic;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Serialization;
 using System.Text.RegularExpressions;
 using System.Text.Encodings.Web;
 
@@ -11,8 +12,9 @@ namespace Utility.EncodingUtility
 {
     /// <summary>
     /// Recursively HTML-encodes strings in a model while leaving leading phone numbers as written.
-    /// Strings, arrays, dictionaries, anonymous types and List&lt;anonymous&gt; produce new
-    /// objects, while other lists and classes are changed in place.
+    /// Strings, string arrays and other string sequences, dictionaries, anonymous types and lists or
+    /// arrays of anonymous types produce new objects, while other lists, arrays and classes are
+    /// changed in place. Each class is traversed once, however often the model reaches it.
     /// </summary>
     public class StringHtmlEncoder : IStringHtmlEncoder
     {
@@ -27,12 +29,31 @@ namespace Utility.EncodingUtility
         /// text, so "+1 555 x&lt;b&gt;" splits into "+1 555 " and "x&lt;b&gt;".
         /// </summary>
         private const string Pattern_PhoneNumberFollowedByValue = @"^(\+(?=\d)[\d\s\-\(\)\+]+)|(.*)";
+        /// <summary>
+        /// The classes that this thread's current EncodeModel call has traversed, known by reference,
+        /// so a back reference or a class reached twice is traversed once.
+        /// </summary>
+        [ThreadStatic]
+        private static ObjectIDGenerator traversedModels;
 
         public object EncodeModel(object model)
         {
             if (model == null)
             {
                 return null;
+            }
+
+            if (traversedModels == null)
+            {
+                traversedModels = new ObjectIDGenerator();
+                try
+                {
+                    return EncodeModel(model);
+                }
+                finally
+                {
+                    traversedModels = null;
+                }
             }
 
             var runTimeType = model.GetType();
@@ -63,23 +84,26 @@ namespace Utility.EncodingUtility
             }
 
             // Anonymous types have read-only properties, so they are rebuilt as ExpandoObject
-            // values and the original type is not kept.
-            if (runTimeType.Name.Contains(Type_Anonymous))
+            // values and the original type is not kept. Arrays of them, whose names hold the same
+            // word, are encoded as lists below.
+            if (runTimeType.Name.Contains(Type_Anonymous) && !runTimeType.IsArray)
             {
                 return EncodeAnonymousModel(model, runTimeType);
             }
 
             var list = model as IList;
-            if (list != null && runTimeType.IsGenericType && runTimeType.GetGenericTypeDefinition() == typeof(List<>))
+            // Arrays and every list that can be written to, List<T>, Collection<T> and their
+            // subclasses among them, are encoded item by item.
+            if (list != null && !list.IsReadOnly)
             {
                 if (list == null || list.Count == 0)
                 {
                     return list;
                 }
 
-                // Lists of anonymous objects become List<object> because their elements are
-                // replaced with ExpandoObject values.
-                if (runTimeType.GetGenericArguments()[0].ToString().Contains(Type_Anonymous))
+                // Lists and arrays of anonymous objects become List<object> because their elements
+                // are replaced with ExpandoObject values.
+                if ((runTimeType.GetElementType() ?? runTimeType.GetGenericArguments().FirstOrDefault())?.ToString().Contains(Type_Anonymous) == true)
                 {
                     var newList = new List<object>();
                     for (var i = 0; i < list.Count; i++)
@@ -95,18 +119,25 @@ namespace Utility.EncodingUtility
             }
 
             var enumerable = model as IEnumerable;
-            // A runtime type can never equal the interface IEnumerable<string>, so sequences of
-            // strings other than string[] and List<T> fall through to property traversal.
+            // Other sequences of strings, such as sets and LINQ queries, become new sequences: of
+            // their own type where it can be built from one, as a set can.
             if (enumerable != null
-                && runTimeType == typeof(IEnumerable<string>)
+                && enumerable is IEnumerable<string>
                 && model != null)
             {
-                return (enumerable as IEnumerable<string>).Select(EncodeString);
+                var encodedStrings = (enumerable as IEnumerable<string>).Select(EncodeString).ToList();
+                return runTimeType.GetConstructor(new[] { typeof(IEnumerable<string>) }) != null
+                    ? Activator.CreateInstance(runTimeType, encodedStrings)
+                    : encodedStrings;
             }
 
             if (runTimeType.IsClass)
             {
-                TraverseModelAndEncodeStringProperties(model, runTimeType);
+                traversedModels.GetId(model, out bool firstTime);
+                if (firstTime)
+                {
+                    TraverseModelAndEncodeStringProperties(model, runTimeType);
+                }
                 return model;
             }
 
@@ -127,12 +158,13 @@ namespace Utility.EncodingUtility
 
         private void TraverseModelAndEncodeStringProperties(object model, Type modelType)
         {
-            // Only writable public properties are replaced, so read-only properties are never
-            // encoded.
+            // Only writable public properties are replaced, so read-only properties and indexers
+            // are never encoded.
             foreach (var prop in modelType.GetProperties(BindingFlags.Instance | BindingFlags.Public))
             {
                 if (prop.CanWrite
                     && prop.SetMethod != null
+                    && prop.GetIndexParameters().Length == 0
                     && !prop.PropertyType.IsPrimitive
                     && !prop.PropertyType.IsEnum)
                 {
@@ -142,8 +174,8 @@ namespace Utility.EncodingUtility
         }
 
         /// <summary>
-        /// Mutates the caller's list, so a read-only or fixed-type list throws here, and
-        /// HtmlEncodeModel catches that.
+        /// Mutates the caller's list, so a fixed-type list throws here when an item becomes another
+        /// type, and HtmlEncodeModel catches that.
         /// </summary>
         private IList EncodeListModel(IList list)
         {
@@ -200,15 +232,16 @@ namespace Utility.EncodingUtility
 
         private String GetPartialEncodedString(String value)
         {
-            foreach (Match match in Regex.Matches(value, Pattern_PhoneNumberFollowedByValue))
+            // The matches are taken from the last, so replacing one leaves the positions of those
+            // before it as they were.
+            foreach (Match match in Regex.Matches(value, Pattern_PhoneNumberFollowedByValue).Cast<Match>().Reverse())
             {
                 // Empty matches produced by ".*" at the end of the input are skipped.
                 if (!string.IsNullOrWhiteSpace(match.Value)
                     && !IsAPhoneNumber(match.Value))
                 {
-                    // Replace changes every occurrence of the matched text in the whole string,
-                    // not just this match.
-                    value = value.Replace(match.Value, Encode(match.Value));
+                    // Only this match is replaced, not other occurrences of its text.
+                    value = value.Remove(match.Index, match.Length).Insert(match.Index, Encode(match.Value));
                 }
             }
             return value;
