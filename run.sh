@@ -46,9 +46,9 @@ print(tenant.get("PLATFORMID"), tenant.get("TENANTID"), tenant.get("APPLICATIONA
 PY
 )
     stubs/start-recording-control-api.sh "$platform" "$tenant" "$token" "$email"
-    dotnet build 001_ClarifyPCIFor8x8 -nologo -v q
-    echo "Starting ClarifyPCIFor8x8 on display $DISPLAY; its logs are in 001_ClarifyPCIFor8x8/bin/Debug/net48/logs"
-    (cd 001_ClarifyPCIFor8x8/bin/Debug/net48 && mono ClarifyPCIFor8x8.exe)
+    dotnet build ClarifyPCIFor8x8 -nologo -v q
+    echo "Starting ClarifyPCIFor8x8 on display $DISPLAY; its logs are in ClarifyPCIFor8x8/bin/Debug/net48/logs"
+    (cd ClarifyPCIFor8x8/bin/Debug/net48 && mono ClarifyPCIFor8x8.exe)
     ;;
   *)
     echo "usage: $0 test|start" >&2
