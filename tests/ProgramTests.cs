@@ -138,7 +138,7 @@ public class ProgramTests
 sealed class RunningProgram : IDisposable
 {
     private static readonly Type program = typeof(ClarifyPCIClientSettingsForm).Assembly.GetType("ClarifyPCIFor8x8.Program");
-    private static readonly FieldInfo formField = program.GetField("form1", BindingFlags.NonPublic | BindingFlags.Static);
+    private static readonly FieldInfo formField = program.GetField("settingsForm", BindingFlags.NonPublic | BindingFlags.Static);
     private static readonly string logFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "logs", "ClarifyPCIFor8x8.nlog.log");
     private static readonly BlockingCollection<Action> uiThreadWork = StartUiThread();
     private readonly long logStart;

@@ -48,7 +48,7 @@ public partial class ClarifyPCIClientSettingsForm : Form
         await callPauser.Configure(callPauseSettings);
         callPauser.OnAutomaticResumeFromTimeout += (sender, result) => ShowResult(result, false);
 
-        string pciUrlList = await settingsReaderAndWriter.RetrieveValue(SettingsType.TenantAppSettings, TenantAppSetting.URlListName) ?? string.Empty;
+        string pciUrlList = await settingsReaderAndWriter.RetrieveValue(SettingsType.TenantAppSettings, TenantAppSetting.UrlListName) ?? string.Empty;
         // The monitor's events come on its own thread and reach the window through BeginInvoke,
         // which needs the window's handle.
         CreateHandle();

@@ -6,7 +6,6 @@ using MELVOLIX.Libraries.Http;
 using MELVOLIX.Libraries.Logging;
 using System.IO.Abstractions;
 using CommunityToolkit.WinUI.Notifications;
-using ClarifyPCIFor8x8;
 using ClarifyPCIFor8x8.Settings;
 using ClarifyPCIFor8x8.Pausing;
 
@@ -19,7 +18,7 @@ static class Program
     /// This is static so the toast and exit handlers can reach the form. It stays null until the
     /// form is resolved from the container.
     /// </summary>
-    private static ClarifyPCIClientSettingsForm form1;
+    private static ClarifyPCIClientSettingsForm settingsForm;
 
     /// <summary>
     ///  The main entry point for the application.
@@ -38,9 +37,9 @@ static class Program
         {
             // Toast activation can arrive off the UI thread, so the form is reached through
             // Invoke. A toast clicked before the form exists does nothing.
-            form1?.Invoke(new Action(() =>
+            settingsForm?.Invoke(new Action(() =>
             {
-                form1?.ShowWindow();
+                settingsForm?.ShowWindow();
             }));
         };
 
@@ -62,9 +61,9 @@ static class Program
                     // The pauser is a single instance wrapped in the exception decorator, so
                     // callers get FailedChange rather than an exception. Both objects log under
                     // the ICallPauser category.
-                    services.AddSingleton<ICallPauser>(serviceCollection => {
-                        var callPauser = new CallPauser(serviceCollection.GetRequiredService<ILogger<ICallPauser>>(), serviceCollection.GetRequiredService<IHttpProvider>());
-                        return new CallPauserExceptionDecorator(callPauser, serviceCollection.GetRequiredService<ILogger<ICallPauser>>());
+                    services.AddSingleton<ICallPauser>(serviceProvider => {
+                        var callPauser = new CallPauser(serviceProvider.GetRequiredService<ILogger<ICallPauser>>(), serviceProvider.GetRequiredService<IHttpProvider>());
+                        return new CallPauserExceptionDecorator(callPauser, serviceProvider.GetRequiredService<ILogger<ICallPauser>>());
                     });
                     services.AddScoped<IHttpProvider, HttpClientProvider>();
                     services.AddScoped<HttpClient>();
@@ -88,11 +87,11 @@ static class Program
             var services = serviceScope.ServiceProvider;
             logger = services.GetRequiredService<ILogger<ClarifyPCIClientSettingsForm>>();
 
-            form1 = services.GetRequiredService<ClarifyPCIClientSettingsForm>();
+            settingsForm = services.GetRequiredService<ClarifyPCIClientSettingsForm>();
             // Waited on before Run, so the form is initialised on this STA thread before the message
             // loop starts.
-            form1.Initialise().GetAwaiter().GetResult();
-            Application.Run(form1);
+            settingsForm.Initialise().GetAwaiter().GetResult();
+            Application.Run(settingsForm);
         }
 
         
@@ -103,7 +102,7 @@ static class Program
         logger?.LogInformation("Shutting down");
         // Blocks because ApplicationExit handlers cannot be awaited, and the process could end
         // before the async work finished.
-        form1?.StopAnyExistingActions().GetAwaiter().GetResult();
+        settingsForm?.StopAnyExistingActions().GetAwaiter().GetResult();
     }
 
 }

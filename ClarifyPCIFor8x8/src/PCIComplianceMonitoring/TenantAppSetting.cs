@@ -7,29 +7,29 @@ namespace PCIComplianceMonitoring;
 public record TenantAppSetting
 {
     /// <summary>
-    /// Keep each name identical to the matching JsonPropertyName string below; the two are spelled
-    /// separately.
+    /// Each name is both the JSON property name and the key that the handler compares against after
+    /// upper-casing.
     /// </summary>
     public const string TenantIDName = "TENANTID";
     public const string PlatformIdName = "PLATFORMID";
     public const string AuthTokenName = "APPLICATIONAUTHORISATIONTOKEN";
-    public const string URlListName = "PCIURLLIST";
+    public const string UrlListName = "PCIURLLIST";
     public const string PauseTimeoutName = "PAUSETIMEOUTINSECONDS";
     
-    [JsonPropertyName("TENANTID")]
+    [JsonPropertyName(TenantIDName)]
     public string? TenantID { get; set; }
     
-    [JsonPropertyName("PLATFORMID")]
+    [JsonPropertyName(PlatformIdName)]
     public string? PlatformID { get; set; }
     
-    [JsonPropertyName("APPLICATIONAUTHORISATIONTOKEN")]
+    [JsonPropertyName(AuthTokenName)]
     public string? ApplicationAuthorisationToken { get; set; }
-    [JsonPropertyName("PCIURLLIST")]
+    [JsonPropertyName(UrlListName)]
     public string? PciUrlList { get; set; }
     /// <summary>
     /// Held as text, not a number; a key absent from the JSON leaves it null.
     /// </summary>
-    [JsonPropertyName("PAUSETIMEOUTINSECONDS")]
+    [JsonPropertyName(PauseTimeoutName)]
     public string? PauseTimeoutInSeconds { get; set; }
 
 }

@@ -10,13 +10,13 @@ namespace ClarifyPCIFor8x8.Settings;
 public class TenantAppSettingsHandler : AppSettingsHandler
 {
 
-    TenantAppSetting tenantappsetting;
+    TenantAppSetting tenantAppSetting;
 
     public TenantAppSettingsHandler(string fileName, ILogger logger, IFileSystem fileSystem) : base(fileSystem)
     {
         logger.LogInformation($"Reading Tenant settings from {fileName}");
         // Constructors cannot await, so loading blocks here when the container builds the reader.
-        tenantappsetting = Initialise<TenantAppSetting>(fileName).GetAwaiter().GetResult();
+        tenantAppSetting = Initialise<TenantAppSetting>(fileName).GetAwaiter().GetResult();
     }
 
     /// <summary>
@@ -30,11 +30,11 @@ public class TenantAppSettingsHandler : AppSettingsHandler
         // The timeout comes back as a string for the caller to parse.
         string result = key.ToUpper() switch
         {
-            "TENANTID" => tenantappsetting.TenantID,
-            "PLATFORMID" => tenantappsetting.PlatformID,
-            "APPLICATIONAUTHORISATIONTOKEN" => tenantappsetting.ApplicationAuthorisationToken,
-            "PCIURLLIST" => tenantappsetting.PciUrlList,
-            "PAUSETIMEOUTINSECONDS" => tenantappsetting.PauseTimeoutInSeconds,
+            TenantAppSetting.TenantIDName => tenantAppSetting.TenantID,
+            TenantAppSetting.PlatformIdName => tenantAppSetting.PlatformID,
+            TenantAppSetting.AuthTokenName => tenantAppSetting.ApplicationAuthorisationToken,
+            TenantAppSetting.UrlListName => tenantAppSetting.PciUrlList,
+            TenantAppSetting.PauseTimeoutName => tenantAppSetting.PauseTimeoutInSeconds,
             _ => string.Empty,
         };
         return result;
@@ -47,7 +47,7 @@ public class TenantAppSettingsHandler : AppSettingsHandler
     public async Task Save(string fileName)
     {
         // This writes every in-memory value, including ones never updated.
-        await Save<TenantAppSetting>(tenantappsetting, fileName);
+        await Save<TenantAppSetting>(tenantAppSetting, fileName);
     }
 
     public async Task Update(string key, string value)
@@ -55,20 +55,20 @@ public class TenantAppSettingsHandler : AppSettingsHandler
         // Unknown keys are ignored. Nothing reaches disk until Save is called.
         switch (key.ToUpper())
         {
-            case "TENANTID":
-                tenantappsetting.TenantID = value;
+            case TenantAppSetting.TenantIDName:
+                tenantAppSetting.TenantID = value;
                 break;
-            case "PLATFORMID":
-                tenantappsetting.PlatformID = value;
+            case TenantAppSetting.PlatformIdName:
+                tenantAppSetting.PlatformID = value;
                 break;
-            case "APPLICATIONAUTHORISATIONTOKEN":
-                tenantappsetting.ApplicationAuthorisationToken = value;
+            case TenantAppSetting.AuthTokenName:
+                tenantAppSetting.ApplicationAuthorisationToken = value;
                 break;
-            case "PCIURLLIST":
-                tenantappsetting.PciUrlList = value;
+            case TenantAppSetting.UrlListName:
+                tenantAppSetting.PciUrlList = value;
                 break;
-            case "PAUSETIMEOUTINSECONDS":
-                tenantappsetting.PauseTimeoutInSeconds = value;
+            case TenantAppSetting.PauseTimeoutName:
+                tenantAppSetting.PauseTimeoutInSeconds = value;
                 break;
         }
     }
