@@ -40,7 +40,7 @@ namespace PCIComplianceMonitoring
 		/// Chosen once in the constructor. If resume URLs are configured, leaving a pause needs one
 		/// of them. Otherwise the pause ends as soon as no pause URL is open.
 		/// </summary>
-		private readonly Func<Browsers, List<string>, (bool Paused, bool ReactivatedRecording)> _pausedCheck;
+		private readonly Func<Browsers, List<string>, (bool Paused, bool ResetAction)> _pausedCheck;
 		private readonly object _stateLock = new object();
 		
 
@@ -66,10 +66,10 @@ namespace PCIComplianceMonitoring
 		private List<string> FormatUrls(List<string> urls)
 		{
 			urls = urls ?? new List<string>();
-			var ul = new List<string>();
-			ul.AddRange(urls.Select(FormatUrl));
+			var formattedUrls = new List<string>();
+			formattedUrls.AddRange(urls.Select(FormatUrl));
 
-			return ul;
+			return formattedUrls;
 		}
 
 		private string FormatUrl(string url)
@@ -181,7 +181,7 @@ namespace PCIComplianceMonitoring
 			}
 		}
 
-		private (bool Paused, bool ResetAction)  IsBrowserPausedRequiresASpecificResume(Browsers browser, List<string> urls)
+		private (bool Paused, bool ResetAction) IsBrowserPausedRequiresASpecificResume(Browsers browser, List<string> urls)
 		{
 			urls = FormatUrls(urls);
 			var paused = _browserStates[browser].Paused;
@@ -223,7 +223,7 @@ namespace PCIComplianceMonitoring
 			return (resultPaused, resetAction);
 		}
 
-		private (bool Paused, bool Reset) IsBrowserPausedNoSpecificResumeRequired(Browsers browser, List<string> urlsFoundInBrowser)
+		private (bool Paused, bool ResetAction) IsBrowserPausedNoSpecificResumeRequired(Browsers browser, List<string> urlsFoundInBrowser)
 		{
 			urlsFoundInBrowser = FormatUrls(urlsFoundInBrowser);
 			var pausedForBrowser = false;
@@ -249,7 +249,7 @@ namespace PCIComplianceMonitoring
 			return (pausedForBrowser, false);
 		}
 
-		private const string HttpPrefix = "https://";
+		private const string HttpsPrefix = "https://";
 
 		private bool ValidUrl(string urlInBrowser)
 		{
@@ -260,7 +260,7 @@ namespace PCIComplianceMonitoring
 			{
 				try
 				{
-					var uri = new Uri(HttpPrefix + urlInBrowser, UriKind.Absolute);
+					new Uri(HttpsPrefix + urlInBrowser, UriKind.Absolute);
 				}
 				catch (Exception ex)
 				{
@@ -278,9 +278,9 @@ namespace PCIComplianceMonitoring
 
 			// An exact match with a resume URL stops this URL from causing a pause, even when it
 			// contains a pause URL.
-			var paused = _resumeUrls.All(u => browserUrl != u);
+			var notAResumeUrl = _resumeUrls.All(u => browserUrl != u);
 
-			return pause && paused;
+			return pause && notAResumeUrl;
 		}
 
 		private static bool DoesThisUrlExistAsPartOfTheOther(string urlToCheck, string browserUrl)
@@ -308,9 +308,9 @@ namespace PCIComplianceMonitoring
 			var resume = _resumeUrls.Any(resumeUrl => DoesThisUrlExistAsPartOfTheOther(resumeUrl, browserUrl));
 
 			//not pausing
-			var result = _pauseUrls.All(u => browserUrl != u);
+			var notAPauseUrl = _pauseUrls.All(u => browserUrl != u);
 
-			return resume && result;
+			return resume && notAPauseUrl;
 		}
 
 
