@@ -77,7 +77,7 @@ namespace MELVOLIX.Libraries.Collections
         /// <summary>
         ///     This method will tell the dequeue thread to wind down and stop reading off the queue.  
         ///     The thread in question should finish the item it's working on and then terminate.  
-        ///     This method also will NOT guaruntee that the thread will be complete by the time this method returns.
+        ///     This method also will NOT guarantee that the thread will be complete by the time this method returns.
         /// </summary>
         public void Stop()
         {

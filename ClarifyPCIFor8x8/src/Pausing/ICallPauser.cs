@@ -9,8 +9,8 @@ public enum RecordingChangeResult
     /// Returned when the state already matches the request. No API call is made.
     /// </summary>
     NoChangeMade, //Can happen if we hit the Pause button & its already paused (or vice-versa)
-    SuccessfulChange, //We saucefully paused or resumed the recording
-    FailedChange //Something wen't wrong attempting to change the recording
+    SuccessfulChange, //We successfully paused or resumed the recording
+    FailedChange //Something went wrong attempting to change the recording
 };
 
 /// <summary>
